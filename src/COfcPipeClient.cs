@@ -53,8 +53,11 @@ namespace libUtilCommon
                     {
                         // Clears the internal buffer for this stream, causing the bytes that are stored in the buffer to be immediately written to the named pipe.
                         m_clientPipeStream?.Flush();
-                        // Waits for the pipe reader to read all written data on named pipe server.
-                        m_clientPipeStream?.WaitForPipeDrain();
+                        // Waits for the pipe reader to read all written data on named pipe server; only Windows has it.
+                        if (OperatingSystem.IsWindows())
+                        {
+                            m_clientPipeStream?.WaitForPipeDrain();
+                        }
                     }
                     // Closes the stream, the internal buffer, and prevent any more reading or writing from that stream.
                     m_clientPipeStream?.Close();

@@ -757,4 +757,44 @@ namespace libUtilCommon
             return true;
         }
     }
+
+    /// <summary>
+    /// Narrow string, in Encoding.Default with a one-byte terminator.
+    /// </summary>
+    public class AnsiString : ISerializable
+    {
+        private string m_value;
+        public AnsiString()
+        {
+            m_value = "";
+        }
+        public AnsiString(string v)
+        {
+            m_value = v ?? throw new ArgumentNullException("v");
+        }
+
+        public string toCSstring()
+        {
+            return m_value;
+        }
+
+        public bool Get(ISerializer Serializer)
+        {
+            byte[] buffer = null;
+            if (Serializer.Instance().GetFrom(out buffer))
+            {
+                m_value = buffer.Length >= 1 ? Encoding.Default.GetString(buffer, 0, buffer.Length - 1) : "";
+                return true;
+            }
+            return false;
+        }
+
+        public bool Put(ISerializer Serializer)
+        {
+            byte[] buffer = new byte[Encoding.Default.GetByteCount(m_value) + 1];
+            Encoding.Default.GetBytes(m_value).CopyTo(buffer, 0);
+            Serializer.Instance().PutInto(buffer);
+            return true;
+        }
+    }
 }
