@@ -60,7 +60,7 @@ namespace libUtilCommon
 
         public MemoryStream Release()
         {
-            m_memStreamBuffer.Close();
+            CloseFile();
             return m_memStreamBuffer;
         }
 
