@@ -17,7 +17,7 @@ namespace libUtilCommon
         private readonly string m_pipeName;
         private readonly Action<IOfcPipeEventObject> m_handler;
         private readonly object m_userObject;
-        private readonly SemaphoreSlim m_instances = new SemaphoreSlim(OfcPipeConst.PIP_INSTANCE_LIMIT);
+        private SemaphoreSlim m_instances;
         private CancellationTokenSource m_cancel;
         private Task m_listenTask;
 
@@ -34,13 +34,15 @@ namespace libUtilCommon
         public void Start()
         {
             m_cancel = new CancellationTokenSource();
+            m_instances = new SemaphoreSlim(OfcPipeConst.PIP_INSTANCE_LIMIT);
             var listening = new TaskCompletionSource<bool>();
             m_listenTask = Task.Run(() => Listen(m_cancel.Token, listening));
             listening.Task.Wait();
         }
 
         /// <summary>
-        /// Stops listening and the reads under way; the handler gets no event after that.
+        /// Stops listening and the reads under way, and returns once every instance is released; the
+        /// handler gets no event after that, and must not call it.
         /// </summary>
         public void Close()
         {
@@ -50,31 +52,45 @@ namespace libUtilCommon
             }
             m_cancel.Cancel();
             m_listenTask.Wait();
+            // Each instance gives its slot back once it is released, so this waits for all of them.
+            for (int i = 0; i < OfcPipeConst.PIP_INSTANCE_LIMIT; i++)
+            {
+                m_instances.Wait();
+            }
             m_cancel = null;
             OfcDbg.DLOGEX(ofc.ENetLogLevel.DEBUG_LEVEL, debug.strLogTag, OfcDbg.GetCallerInfo(), "[InternalOfcPipeServer] close");
         }
 
         private async Task Listen(CancellationToken token, TaskCompletionSource<bool> listening)
         {
+            NamedPipeServerStream pipe = null;
+            OfcPipeEventObject eventObject = null;
             try
             {
                 while (true)
                 {
                     await m_instances.WaitAsync(token);
-                    var pipe = new NamedPipeServerStream(m_pipeName, PipeDirection.In, OfcPipeConst.PIP_INSTANCE_LIMIT,
-                        PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-                    var eventObject = new OfcPipeEventObject(this, m_userObject);
+                    // The next instance exists before the connected one is read and released: once the
+                    // last instance is gone, the pipe is gone, and so are the clients that still wait.
+                    NamedPipeServerStream next;
                     try
                     {
-                        listening.TrySetResult(true);
-                        await pipe.WaitForConnectionAsync(token);
+                        next = new NamedPipeServerStream(m_pipeName, PipeDirection.In, OfcPipeConst.PIP_INSTANCE_LIMIT,
+                            PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     }
                     catch
                     {
-                        Release(pipe, eventObject);
+                        m_instances.Release();
                         throw;
                     }
-                    _ = Read(pipe, eventObject, token);
+                    if (pipe != null)
+                    {
+                        _ = Read(pipe, eventObject, token);
+                    }
+                    pipe = next;
+                    eventObject = new OfcPipeEventObject(this, m_userObject);
+                    listening.TrySetResult(true);
+                    await pipe.WaitForConnectionAsync(token);
                 }
             }
             catch (OperationCanceledException)
@@ -86,6 +102,10 @@ namespace libUtilCommon
             }
             finally
             {
+                if (pipe != null)
+                {
+                    Release(pipe, eventObject);
+                }
                 listening.TrySetResult(false);
             }
         }
@@ -94,6 +114,8 @@ namespace libUtilCommon
         {
             try
             {
+                // Reads on the thread pool, so that the listener waits for the next client at once.
+                await Task.Yield();
                 eventObject.SetEventState(OfcPipeState.STATE_CONNECTED);
                 eventObject.SetEventState(OfcPipeState.STATE_READING);
                 int nRead;
