@@ -72,7 +72,7 @@ namespace libUtilCommon
         }
 
         /// <summary>
-        /// Drops the bytes; the positions stay as they are.
+        /// Drops the bytes; m_dwCurPos and m_dwPrevPos stay as they are.
         /// </summary>
         public void CleanBuffer()
         {
