@@ -30,12 +30,12 @@ namespace libUtilCommon
         }
 
         /// <summary>
-        /// The finalizer calls Close(), and Close may block in WaitForPipeDrain on the finalizer
-        /// thread while the pipe is still connected.
+        /// The finalizer only disposes the stream: it doesn't flush or wait for the pipe to drain,
+        /// so it never blocks the finalizer thread while the server isn't reading.
         /// </summary>
         ~COfcPipeClient()
         {
-            Close();
+            m_clientPipeStream?.Dispose();
         }
 
         /// <summary>
@@ -63,8 +63,8 @@ namespace libUtilCommon
                     m_clientPipeStream?.Close();
                     //* The Flush(), WaitForPipeDrain(), Close(), and Dispose() methods are sequentially called. Skip the flushing if only the Dispose() method is called
                     m_clientPipeStream?.Dispose();
-                    // Setting the field to null makes a second Close() a no-op, for example an
-                    // explicit call followed by the finalizer.
+                    // Setting the field to null makes a second Close(), and the finalizer after
+                    // Close, a no-op.
                     m_clientPipeStream = null;
 
                     OfcDbg.DLOGEX(ofc.ENetLogLevel.DEBUG_LEVEL, debug.strLogTag, OfcDbg.GetCallerInfo(), "[COfcPipeClient] close");
