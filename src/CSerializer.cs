@@ -319,8 +319,8 @@ namespace libUtilCommon
 
         public ISerializer Put(bool v)
         {
-            // A bool is written with a size prefix of 4, but the payload goes through
-            // base.Put(bool), whose width isn't shown here. Get(out bool) reads an int back.
+            // A bool is written with a size prefix of 4, and base.Put(bool) writes it as a 4-byte
+            // int. Get(out bool) reads an int back.
             const int size = sizeof(int);
             base.Put(size);
             base.Put(v);
