@@ -52,17 +52,17 @@ namespace libUtilCommon
                     if (m_clientPipeStream.IsConnected)
                     {
                         // Clears the internal buffer for this stream, causing the bytes that are stored in the buffer to be immediately written to the named pipe.
-                        m_clientPipeStream?.Flush();
+                        m_clientPipeStream.Flush();
                         // Waits for the pipe reader to read all written data on named pipe server; only Windows has it.
                         if (OperatingSystem.IsWindows())
                         {
-                            m_clientPipeStream?.WaitForPipeDrain();
+                            m_clientPipeStream.WaitForPipeDrain();
                         }
                     }
                     // Closes the stream, the internal buffer, and prevent any more reading or writing from that stream.
-                    m_clientPipeStream?.Close();
+                    m_clientPipeStream.Close();
                     //* The Flush(), WaitForPipeDrain(), Close(), and Dispose() methods are sequentially called. Skip the flushing if only the Dispose() method is called
-                    m_clientPipeStream?.Dispose();
+                    m_clientPipeStream.Dispose();
                     // Setting the field to null makes a second Close(), and the finalizer after
                     // Close, a no-op.
                     m_clientPipeStream = null;

@@ -115,7 +115,6 @@ namespace libUtilCommon
             Put(m_nVersion);//将 版本写入memory stream (m_memStreamBuffer)
             m_dwPrevPos += 4; 
             m_dwCurPos += 8;
-            return;
         }
 
         /// <summary>
@@ -599,8 +598,7 @@ namespace libUtilCommon
             AnsiString[] strv = null;
             // Resolves to Get<T>(out T[]). Each element reads itself through GetFrom.
             Get(out strv);
-            arrV = new string[strv.Length];
-            arrV = Array.ConvertAll(strv, a_ => a_.toCSstring());
+            arrV = Array.ConvertAll(strv, str => str.toCSstring());
             return this;
         }
 
@@ -608,8 +606,7 @@ namespace libUtilCommon
         {
             UnicodeString[] strv = null;
             Get(out strv);
-            arrV = new string[strv.Length];
-            arrV = Array.ConvertAll(strv, a_ => a_.toCSstring());
+            arrV = Array.ConvertAll(strv, str => str.toCSstring());
 
             return this;
         }
